@@ -428,7 +428,7 @@ namespace Lorlevo.SPS2010.WebParts.QuickLaunch
                     }
                 </script>";
                 this.Page.ClientScript.RegisterClientScriptBlock(
-                    this.GetType(), "QuickLaunch", strQuickLaunchJSBlock);
+                    this.GetType(), "QuickLaunchJS", strQuickLaunchJSBlock);
             }
    
         }
@@ -849,7 +849,9 @@ namespace Lorlevo.SPS2010.WebParts.QuickLaunch
         private void CreateSingleButton(string buttonCaption, string imageURL,
            string imageAlt, string execAttribute, string sParams, string sStartIn)
         {
-            if (!execAttribute.StartsWith(@""""))
+            if (execAttribute.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
+                execAttribute += sParams.Trim();
+            else if (!execAttribute.StartsWith(@""""))
              execAttribute = @"""" + execAttribute + @"""" + sParams.Trim();
 
 
