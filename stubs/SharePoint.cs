@@ -52,7 +52,7 @@ namespace Microsoft.SharePoint
         {
             Url = url;
             Lists = new SPListCollection();
-            lock (Webs) Webs[url] = this;
+            Webs[url] = this;
         }
         public string Url { get; private set; }
         public SPListCollection Lists { get; private set; }
@@ -111,19 +111,14 @@ namespace Microsoft.SharePoint
 
     public class SPField
     {
-        internal SPField(string title, SPFieldType type)
-        {
-            Title = title;
-            Type = type;
-        }
-        public string Title { get; private set; }
+        internal SPField(SPFieldType type) { Type = type; }
         public SPFieldType Type { get; private set; }
         public void Update() { }
     }
 
     public class SPFieldUrl : SPField
     {
-        internal SPFieldUrl(string title) : base(title, SPFieldType.URL) { }
+        internal SPFieldUrl() : base(SPFieldType.URL) { }
         public SPUrlFieldFormatType DisplayFormat { get; set; }
     }
 
@@ -133,7 +128,7 @@ namespace Microsoft.SharePoint
         public bool ContainsField(string name) { return mFields.ContainsKey(name); }
         public string Add(string name, SPFieldType type, bool required)
         {
-            mFields.Add(name, type == SPFieldType.URL ? new SPFieldUrl(name) : new SPField(name, type));
+            mFields.Add(name, type == SPFieldType.URL ? new SPFieldUrl() : new SPField(type));
             return name;
         }
         public SPField this[string name]
