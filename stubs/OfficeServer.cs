@@ -30,13 +30,13 @@ namespace Microsoft.Office.Server.Audience
         // True when the value names no audience, else when the user is in one of the audiences it names.
         public static bool IsCurrentUserInAudienceOf(AudienceLoader loader, string audienceFieldValue, bool needValidation)
         {
-            string[] audiences = (audienceFieldValue ?? "").Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries);
             bool named = false;
-            foreach (string audience in audiences)
+            foreach (string audience in (audienceFieldValue ?? "").Split(',', ';'))
             {
-                if (audience.Trim() == "") continue;
+                string name = audience.Trim();
+                if (name == "") continue;
                 named = true;
-                if (loader.User != null && loader.User.IsInRole(audience.Trim())) return true;
+                if (loader.User != null && loader.User.IsInRole(name)) return true;
             }
             return !named;
         }
