@@ -852,7 +852,7 @@ namespace Lorlevo.SPS2010.WebParts.QuickLaunch
             if (execAttribute.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
                 execAttribute += sParams.Trim();
             else if (!execAttribute.StartsWith(@""""))
-             execAttribute = @"""" + execAttribute + @"""" + sParams.Trim();
+             execAttribute = (@"""" + execAttribute + @""" " + sParams).Trim();
 
 
             CheckButtonsCount();

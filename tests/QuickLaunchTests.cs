@@ -142,7 +142,7 @@ public class QuickLaunchTests
 
         Part part = new Part { LauncherStyle = QuickLaunch.enLauncherStyle.CustomWithStandard };
         string html = part.Html();
-        Assert.Equal(new[] { "\"winword\"", "\"excel\"", "\"outlook\"", "\"mspaint\"", "\"cmd\"/k dir", "\"notepad\"" }, Values(html, "runapp"));
+        Assert.Equal(new[] { "\"winword\"", "\"excel\"", "\"outlook\"", "\"mspaint\"", "\"cmd\" /k dir", "\"notepad\"" }, Values(html, "runapp"));
         Assert.Equal("/images/cmd16.jpg", Values(html, "src").Last());
         Assert.Equal("Command prompt", Values(html, "alt")[4]);
         Assert.Equal("%TEMP%", Values(html, "startin")[4]);
