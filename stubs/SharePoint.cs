@@ -172,8 +172,7 @@ namespace Microsoft.SharePoint
         {
             get
             {
-                if (!mList.Fields.ContainsField(fieldName))
-                    throw new ArgumentException("Column '" + fieldName + "' does not exist.");
+                _ = mList.Fields[fieldName];
                 object value;
                 mValues.TryGetValue(fieldName, out value);
                 return value;
