@@ -36,7 +36,7 @@ namespace Lorlevo.SPS2010.WebParts.QuickLaunch
         private string mSettingsURL = "Quick Launch Settings";
         private string mAudienceColumn = "Target Audiences";
         private string mSiteURL = "";
-        private bool mAudience = false;
+        private bool mFilterByAudience = false;
         
         protected HtmlTable tblMain;
 
@@ -150,12 +150,12 @@ namespace Lorlevo.SPS2010.WebParts.QuickLaunch
         WebDisplayName("Filter By Audience"),WebDescription("Filter By Audience")]
         public bool FilterByAudience
         {
-            get { return mAudience; }
+            get { return mFilterByAudience; }
             set
             {
-                if (value != mAudience) 
+                if (value != mFilterByAudience) 
                 {
-                    mAudience = value;
+                    mFilterByAudience = value;
                     if (tblMain != null)
                     {
                         this.Controls.Clear();
@@ -566,20 +566,20 @@ namespace Lorlevo.SPS2010.WebParts.QuickLaunch
                         try
                         {
                             //filter by audience
-                            Microsoft.Office.Server.WebControls.AudienceLoader audience = null;
-                            if (mAudience) audience = Microsoft.Office.Server.WebControls.AudienceLoader.GetAudienceLoader();
+                            Microsoft.Office.Server.WebControls.AudienceLoader audienceLoader = null;
+                            if (mFilterByAudience) audienceLoader = Microsoft.Office.Server.WebControls.AudienceLoader.GetAudienceLoader();
 
                             //order by Order Number
                             SPListItemCollection items = settings.Items;
                             System.Collections.SortedList orderedItems = new System.Collections.SortedList();
                             foreach (SPListItem item in items)
                             {
-                                if (mAudience)
+                                if (mFilterByAudience)
                                 {
                                     try
                                     {
-                                        string reader = (string)item[mAudienceColumn];
-                                        if (!AudienceManager.IsCurrentUserInAudienceOf(audience, reader, false))
+                                        string targetAudiences = (string)item[mAudienceColumn];
+                                        if (!AudienceManager.IsCurrentUserInAudienceOf(audienceLoader, targetAudiences, false))
                                             continue;
                                     }
                                     catch
@@ -610,12 +610,12 @@ namespace Lorlevo.SPS2010.WebParts.QuickLaunch
                             foreach (int itemID in orderedItems.Values)
                             {
                                 SPListItem item = settings.GetItemById(itemID);
-                                if (mAudience)
+                                if (mFilterByAudience)
                                 {
                                     try
                                     {
-                                        string reader = (string)item[mAudienceColumn];
-                                        if (!AudienceManager.IsCurrentUserInAudienceOf(audience, reader, false))
+                                        string targetAudiences = (string)item[mAudienceColumn];
+                                        if (!AudienceManager.IsCurrentUserInAudienceOf(audienceLoader, targetAudiences, false))
                                             continue;
                                     }
 
